@@ -1,0 +1,88 @@
+using RimWorld;
+using System.Collections.Generic;
+using Verse;
+namespace SometimesRaidsGoWrong
+{
+    /// <summary>
+    /// A use effect that cures rapid ageing, removes age-related hediffs, and can reset biological
+    /// age to 18 to 36 years.
+    /// </summary>
+    class YouthSerum : CompUseEffect
+    {
+        private const string DeadlyYearsDiffBaseDef = "RapidAgeing";
+
+        public override void DoEffect(Pawn usedBy)
+        {
+            base.DoEffect(usedBy);
+
+            // Cure Rapid Ageing
+            Hediff firstHediffOfDef = usedBy.health.hediffSet.GetFirstHediffOfDef(HediffDef.Named(DeadlyYearsDiffBaseDef));
+            if (firstHediffOfDef != null)
+            {
+                usedBy.health.RemoveHediff(firstHediffOfDef);
+                Messages.Message("MessageHediffCuredByItem".Translate(firstHediffOfDef.LabelBase.CapitalizeFirst()), usedBy, MessageTypeDefOf.PositiveEvent, true);
+            }
+
+            // Cure Old Age Impairments
+            List<Hediff> list = new List<Hediff>();
+            // Matches are collected first and removed after the loop, because removing hediffs
+            // while enumerating the same list would break the enumeration.
+            foreach (Hediff current in usedBy.health.hediffSet.hediffs)
+            {
+                if (current.def.injuryProps != null)
+                {
+                    continue;
+                }
+                if (current.def.addedPartProps != null)
+                {
+                    continue;
+                }
+                if (current.def.IsAddiction)
+                {
+                    continue;
+                }
+                if (!current.def.isBad)
+                {
+                    continue;
+                }
+                // A hediff is kept only if some birthday giver's def is present on the pawn. The
+                // check tests the pawn, not current.def, so every other bad hediff that passes the
+                // filters is listed too.
+                List<HediffGiverSetDef> hediffGiverSets = usedBy.RaceProps.hediffGiverSets;
+                for (int i = 0; i < hediffGiverSets.Count; i++)
+                {
+                    List<HediffGiver> hediffGivers = hediffGiverSets[i].hediffGivers;
+                    for (int j = 0; j < hediffGivers.Count; j++)
+                    {
+                        if (!usedBy.health.hediffSet.HasHediff(hediffGivers[j].hediff))
+                        {
+                            continue;
+                        }
+                        if (hediffGivers[j] is HediffGiver_Birthday)
+                        {
+                            if(SRGW_Loader.settings.debugMode)
+                            {
+                                Messages.Message("Debug: We found a treatable old age hediff named" + hediffGivers[j].hediff.defName + " on " + usedBy.Name, MessageTypeDefOf.SilentInput, true);
+                            }
+                            list.Add(current);
+                        }
+                    }
+                }
+            }
+            foreach (Hediff current2 in list)
+            {
+                usedBy.health.RemoveHediff(current2);
+                Messages.Message("MessageBodyPartCuredByItem".Translate(current2.LabelCap), usedBy, MessageTypeDefOf.PositiveEvent, true);
+            }
+
+            // Adjust Age
+            int adjAge = Rand.RangeInclusive(18, 36);
+            // Only older pawns are reset. A 25-year-old who rolls 30 keeps their age. 3600000
+            // ticks make one year.
+            if (usedBy.ageTracker.AgeBiologicalYears > adjAge)
+            {
+                usedBy.ageTracker.AgeBiologicalTicks = adjAge * 3600000;
+            }
+        }
+    }
+}
