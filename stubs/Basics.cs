@@ -195,8 +195,6 @@ namespace RimWorld
 
     public enum OpportunityType
     {
-        GoodToKnow,
-        Important,
         Critical
     }
 

@@ -37,8 +37,6 @@ namespace Verse
     {
         public static IEnumerable<T> AllDefs => DefDatabase.all.OfType<T>();
 
-        public static void Add(T def) => DefDatabase.all.Add(def);
-
         public static T GetNamed(string defName) => AllDefs.FirstOrDefault(d => d.defName == defName);
     }
 
@@ -161,12 +159,10 @@ namespace Verse
         Outside
     }
 
+    // The stand-in's body parts have no heights.
     public enum BodyPartHeight
     {
-        Undefined,
-        Bottom,
-        Middle,
-        Top
+        Undefined
     }
 
     public class PawnKindDef : Def

@@ -10,23 +10,16 @@ using UnityEngine;
 namespace Verse
 {
     /// <summary>
-    /// A mod folder: where it lies, its About data and its assembly.
+    /// A mod folder, known by the packageId in its About file.
     /// </summary>
     public class ModContentPack
     {
         public ModContentPack(string rootDir)
         {
-            RootDir = rootDir;
-            var about = XElement.Load(Path.Combine(rootDir, "About", "About.xml"));
-            PackageId = about.Element("packageId")?.Value;
-            Name = about.Element("name")?.Value;
+            PackageId = XElement.Load(Path.Combine(rootDir, "About", "About.xml")).Element("packageId")?.Value;
         }
 
-        public string RootDir { get; }
-
         public string PackageId { get; }
-
-        public string Name { get; }
     }
 
     public abstract class Mod

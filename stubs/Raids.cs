@@ -152,7 +152,6 @@ namespace RimWorld
         public PawnGroupKindDef groupKind;
         public Faction faction;
         public float points;
-        public RaidStrategyDef raidStrategy;
 
         public override string ToString() => $"groupKind={groupKind}, faction={faction?.Name}, points={points}";
     }
@@ -162,7 +161,7 @@ namespace RimWorld
         public static PawnGroupMakerParms GetDefaultPawnGroupMakerParms(PawnGroupKindDef groupKind,
             IncidentParms parms, bool ensureCanGenerateAtLeastOnePawn = false) => new PawnGroupMakerParms
         {
-            groupKind = groupKind, faction = parms.faction, points = parms.points, raidStrategy = parms.raidStrategy
+            groupKind = groupKind, faction = parms.faction, points = parms.points
         };
 
         public static List<List<Pawn>> SplitIntoGroups(List<Pawn> pawns, Dictionary<Pawn, int> groups) =>

@@ -187,13 +187,12 @@ namespace Verse.AI
 {
     public enum JobCondition
     {
-        None,
         InterruptForced
     }
 
     public class Pawn_JobTracker
     {
-        public JobCondition lastEndCondition;
+        public JobCondition? lastEndCondition;
 
         public void EndCurrentJob(JobCondition condition) => lastEndCondition = condition;
     }
