@@ -63,11 +63,7 @@ namespace Example
             var patient = PawnGenerator.GeneratePawn(PawnKindDef.Named("Raider_Brawler"), null);
             patient.ageTracker.AgeBiologicalTicks = 60 * 3600000L;
             patient.health.AddHediff(HediffDef.Named("RapidAgeing")).Severity = 0.8f;
-            for (var tick = 0; tick < 60000; tick++)
-            {
-                Find.TickManager.TicksGame++;
-                patient.health.HealthTick();
-            }
+            for (var tick = 0; tick < 60000; tick++) Find.TickManager.DoSingleTick(patient);
             Console.WriteLine(Describe(patient));
             Console.WriteLine("== Youth serum");
             var serum = (ThingWithComps)ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed("SRGW_YouthSerum"));

@@ -138,6 +138,15 @@ namespace Verse
     {
         public int TicksGame;
         public TimeSlower slower = new TimeSlower();
+
+        /// <summary>
+        /// Moves the clock on one tick and runs the pawn's health tick.
+        /// </summary>
+        public void DoSingleTick(Pawn pawn)
+        {
+            TicksGame++;
+            pawn.health.HealthTick();
+        }
     }
 
     public class TimeSlower

@@ -17,11 +17,7 @@ namespace SometimesRaidsGoWrong.Tests
 
         private static void TickDays(Pawn pawn, int days)
         {
-            for (var tick = 0; tick < days * 60000; tick++)
-            {
-                Find.TickManager.TicksGame++;
-                pawn.health.HealthTick();
-            }
+            for (var tick = 0; tick < days * 60000; tick++) Find.TickManager.DoSingleTick(pawn);
         }
 
         [Fact]
