@@ -45,16 +45,14 @@ namespace SometimesRaidsGoWrong
                 {
                     continue;
                 }
-                // A hediff is kept only if some birthday giver's def is present on the pawn. The
-                // check tests the pawn, not current.def, so every other bad hediff that passes the
-                // filters is listed too.
+                // A hediff is listed only if a birthday giver of the pawn's race gives its def.
                 List<HediffGiverSetDef> hediffGiverSets = usedBy.RaceProps.hediffGiverSets;
                 for (int i = 0; i < hediffGiverSets.Count; i++)
                 {
                     List<HediffGiver> hediffGivers = hediffGiverSets[i].hediffGivers;
                     for (int j = 0; j < hediffGivers.Count; j++)
                     {
-                        if (!usedBy.health.hediffSet.HasHediff(hediffGivers[j].hediff))
+                        if (hediffGivers[j].hediff != current.def)
                         {
                             continue;
                         }

@@ -54,9 +54,9 @@ namespace SometimesRaidsGoWrong.Tests
             var old = Patient(80);
             old.health.AddHediff(HediffDef.Named("RapidAgeing"));
             old.ageTracker.DebugForceBirthdayBiological();
-            old.health.AddHediff(HediffDef.Named("Alzheimers"));
+            old.health.AddHediff(HediffDef.Named("ChemicalDamageSevere"));
             ((ThingWithComps)ThingMaker.MakeThing(serumDef)).GetComp<CompUseEffect>().DoEffect(old);
-            Assert.Empty(old.health.hediffSet.hediffs);
+            Assert.Equal("ChemicalDamageSevere", old.health.hediffSet.hediffs.Single().def.defName);
             Assert.Contains("Rapid ageing has been cured.", Messages.received);
             Assert.Contains("Bad back has been healed.", Messages.received);
             Assert.InRange(old.ageTracker.AgeBiologicalYears, 18, 36);
