@@ -13,8 +13,9 @@ namespace SometimesRaidsGoWrong.Tests
         {
             var (fired, map, parms) = Host.Raid("RapidAgeing", "EdgeWalkIn");
             Assert.True(fired);
-            Assert.All(Host.Raiders(map, parms), p => Assert.True(p.health.hediffSet.HasHediff(HediffDef.Named("RapidAgeing"))));
-            Assert.Equal(Host.Raiders(map, parms).Count, map.lords.Single().ownedPawns.Count);
+            var raiders = Host.Raiders(map, parms);
+            Assert.All(raiders, p => Assert.True(p.health.hediffSet.HasHediff(HediffDef.Named("RapidAgeing"))));
+            Assert.Equal(raiders.Count, map.lords.Single().ownedPawns.Count);
         }
 
         [Theory]
