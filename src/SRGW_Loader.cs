@@ -34,12 +34,12 @@ namespace SometimesRaidsGoWrong
 
         public override string SettingsCategory()
         {
-            return "SRGW_ModName".Translate();
+            return ModName.Translate();
         }
 
         public override void DoSettingsWindowContents(Rect inRect)
         {
-            string CustomTooltip = "";
+            string enabledDescriptions = "";
             // Left column holds the toggles, at a third of the width; the right column lists
             // enabled descriptions.
             var listing_Standard = new Listing_Standard {ColumnWidth = inRect.width / 3};
@@ -56,18 +56,18 @@ namespace SometimesRaidsGoWrong
                     if (!settings.savedToggles.ContainsKey(gw.InternalName))
                         settings.savedToggles.Add(gw.InternalName, true);
 
-                var toBetoggled = new List<string>();
+                var toBeToggled = new List<string>();
 
                 foreach (var storedGW in settings.savedToggles)
                 {
-                    if (listing_Standard.ButtonText("Toggle " + storedGW.Key)) toBetoggled.Add(storedGW.Key);
+                    if (listing_Standard.ButtonText("Toggle " + storedGW.Key)) toBeToggled.Add(storedGW.Key);
                     listing_Standard.Gap(6f);
                 }
 
                 // Toggles are flipped after the loop because changing a dictionary while
                 // enumerating it throws.
-                foreach (var entry in toBetoggled) settings.savedToggles[entry] = !settings.savedToggles[entry];
-                toBetoggled.Clear();
+                foreach (var entry in toBeToggled) settings.savedToggles[entry] = !settings.savedToggles[entry];
+                toBeToggled.Clear();
                 listing_Standard.Gap();
             }
 
@@ -83,11 +83,11 @@ namespace SometimesRaidsGoWrong
                 {
                     // Descriptions come from translation keys formed from the prefix plus the
                     // internal name.
-                    CustomTooltip += gw.Key + ": " + (LabelEventDescription_Prefix + gw.Key).Translate();
-                    CustomTooltip += NewLine;
+                    enabledDescriptions += gw.Key + ": " + (LabelEventDescription_Prefix + gw.Key).Translate();
+                    enabledDescriptions += NewLine;
                 }
 
-            listing_Standard.Label(CustomTooltip);
+            listing_Standard.Label(enabledDescriptions);
 
             listing_Standard.Gap(24f);
 
@@ -103,15 +103,14 @@ namespace SometimesRaidsGoWrong
         {
             var availableGoWrong =
                 new List<GoWrong>();
-            // Despite its name, this is true for any arrival mode that is not walk-in, so all drop
-            // modes count as pods.
-            var notRandomDrop = !parms.raidArrivalMode.walkIn;
-            var ouch = parms.faction.def == FactionDefOf.Mechanoid;
+            // True for any arrival mode that is not walk-in, so all drop modes count as pods.
+            var arrivesByDrop = !parms.raidArrivalMode.walkIn;
+            var isMechanoidRaid = parms.faction.def == FactionDefOf.Mechanoid;
 
             foreach (var gw in masterList)
             {
-                if (notRandomDrop && !gw.PodsCanUse || !notRandomDrop && !gw.WalkinCanUse) continue;
-                if (ouch && !gw.MechanoidsCanUse) continue;
+                if (arrivesByDrop && !gw.PodsCanUse || !arrivesByDrop && !gw.WalkinCanUse) continue;
+                if (isMechanoidRaid && !gw.MechanoidsCanUse) continue;
                 // Mechanoid-summoning mishaps wait until mechanoids could raid normally and need
                 // enough points for a mechanoid combat group.
                 if (gw.SummonsMechanoids && daysPassed < FactionDefOf.Mechanoid.earliestRaidDays) continue;
