@@ -137,54 +137,41 @@ namespace SometimesRaidsGoWrong
         public void Initialise()
         {
             listGoWrongs = new List<GoWrong>();
-            var ra = new GoWrong
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "RapidAgeing", PodsCanUse = true, WalkinCanUse = true, MechanoidsCanUse = false,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(ra);
-            var mh = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "Manhunters", PodsCanUse = false, WalkinCanUse = true, MechanoidsCanUse = false,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(mh);
-
-           
-            var ph = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "PodMalfunction", PodsCanUse = true, WalkinCanUse = false, MechanoidsCanUse = true,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(ph);
-           
-            var mt = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "Meteorites", PodsCanUse = false, WalkinCanUse = true, MechanoidsCanUse = true,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(mt);
-           
-            var dd = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "DrunkDrop", PodsCanUse = true, WalkinCanUse = false, MechanoidsCanUse = false,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(dd);
-           
-            var ii = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "BurningMen", PodsCanUse = false, WalkinCanUse = true, MechanoidsCanUse = false,
                 SummonsMechanoids = true
-            };
-           
-            listGoWrongs.Add(ii);
-            var rw = new GoWrong
+            });
+            listGoWrongs.Add(new GoWrong
             {
                 InternalName = "RunWild", PodsCanUse = true, WalkinCanUse = true, MechanoidsCanUse = false,
                 SummonsMechanoids = false
-            };
-            listGoWrongs.Add(rw);
+            });
         }
 
         public class SRGW_Settings : ModSettings
