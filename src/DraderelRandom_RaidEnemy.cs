@@ -54,14 +54,13 @@ namespace SometimesRaidsGoWrong
                 }
             }
 
-            bool DropPodCrash = false;
+            bool dropPodCrash = false;
             // Filters the master list by arrival type, faction, mechanoid timing and the user's
             // toggles; an empty result aborts the raid instead of running a plain one.
             var everythingSusToday = SRGW_Loader.GetAvailableGoWrongs(SRGW_Loader.listGoWrongs, GenDate.DaysPassed, parms);
             if (everythingSusToday.Count == 0)
             {
-                Log.Message(
-                    string.Concat("Sometimes Raids Go Wrong: Got zero possible things to go wrong."));
+                Log.Message("Sometimes Raids Go Wrong: Got zero possible things to go wrong.");
                 return false;
             }
 
@@ -89,7 +88,7 @@ namespace SometimesRaidsGoWrong
                 // Pods stay shut 180 ticks for a crash, and the crash flag routes arrival through
                 // the custom drop code below.
                 parms.podOpenDelay = CrashPodOpenDelay;
-                DropPodCrash = true;
+                dropPodCrash = true;
                 ThingsThatGoWrong.InjureOrKillPodOccupants(ref pawns);
             }
 
@@ -98,7 +97,7 @@ namespace SometimesRaidsGoWrong
                 ThingsThatGoWrong.HammeredOrBlackout(ref pawns);
             }
 
-            ArriveTheFreshMeat(pawns, parms, DropPodCrash);
+            ArriveTheFreshMeat(pawns, parms, dropPodCrash);
 
             // Manhunters, meteors, burning and running wild need pawns already on the map, so they
             // run after arrival.
