@@ -18,7 +18,7 @@ namespace SometimesRaidsGoWrong
 
         private const float DeadlyYearsHighAgeIncrement = 1.8f;
 
-        private const string DeadlyYearsDiffDef = "Alzheimers";
+        private const string DeadlyYearsDementiaDiffDef = "Alzheimers";
 
         private const string DeadlyYearsChemDamageDiffDef = "ChemicalDamageSevere";
 
@@ -57,13 +57,13 @@ namespace SometimesRaidsGoWrong
                 float ageToYearConvert = 0f;
                 // A quarter of all checks do nothing, which slows progression.
                 if (Rand.Value < 0.25f) return;
-                float diseaseProgressionSpeed = pawn.health.capacities.GetLevel(PawnCapacityDefOf.BloodFiltration);
+                float bloodFiltration = pawn.health.capacities.GetLevel(PawnCapacityDefOf.BloodFiltration);
                 // Below stage 5, the chance of kidney damage is the stage index divided by 40.
                 // Stage 4 gives a 10% chance.
                 if (CurStageIndex < 5)
                 {
-                    float UselessWhenHighChanceToGetWorse = this.CurStageIndex / 40f;
-                    if (Rand.Value < UselessWhenHighChanceToGetWorse)
+                    float chemicalDamageChance = this.CurStageIndex / 40f;
+                    if (Rand.Value < chemicalDamageChance)
                     {
                         this.AddChemicalDamage(ref pawn);
 
@@ -75,7 +75,7 @@ namespace SometimesRaidsGoWrong
                     // Severity 0.5 gives about 0.93 years. With blood filtration at 0.5 this
                     // doubles to about 1.85. Filtration at zero would make the division infinite.
                     ageToYearConvert = Mathf.Lerp(DeadlyYearsLowAgeIncrement, DeadlyYearsHighAgeIncrement, this.Severity);
-                    ageToYearConvert /= diseaseProgressionSpeed;
+                    ageToYearConvert /= bloodFiltration;
 
                     int numYearsToAdd = (int)ageToYearConvert;
                     // One forced birthday is applied per whole year, so birthday effects fire. The
@@ -115,14 +115,14 @@ namespace SometimesRaidsGoWrong
             }
             if (canDamageParts.Count != 0)
             {
-                p.health.AddHediff(ageDamageDiseaseDef, canDamageParts.RandomElement<BodyPartRecord>(), null, null);
+                p.health.AddHediff(ageDamageDiseaseDef, canDamageParts.RandomElement(), null, null);
             }
         }
 
         private void AddOrProgressAlzheimers(ref Pawn p, float causingHediffSeverity)
         {
             HediffSet hediffSet = p.health.hediffSet;
-            HediffDef ageDementiaDiseaseDef = HediffDef.Named(DeadlyYearsDiffDef);
+            HediffDef ageDementiaDiseaseDef = HediffDef.Named(DeadlyYearsDementiaDiffDef);
             if (!hediffSet.HasHediff(ageDementiaDiseaseDef))
             {
                 List<BodyPartRecord> allParts = p.def.race.body.AllParts;
@@ -151,11 +151,11 @@ namespace SometimesRaidsGoWrong
             }
         }
 
-        private void IncreaseSeverity(ref Pawn p, HediffDef hediffstuffisbad, float randomIncreaseAmount)
+        private void IncreaseSeverity(ref Pawn p, HediffDef hediffDef, float randomIncreaseAmount)
         {
             for (int i = 0; i < p.health.hediffSet.hediffs.Count; i++)
             {
-                if (p.health.hediffSet.hediffs[i].def == hediffstuffisbad)
+                if (p.health.hediffSet.hediffs[i].def == hediffDef)
                 {
                     p.health.hediffSet.hediffs[i].Severity += randomIncreaseAmount;
                     if (p.health.hediffSet.hediffs[i].Severity > 1f)
