@@ -499,7 +499,7 @@ namespace SometimesRaidsGoWrong
             {
                 return false;
             }
-            if (p.RaceProps.IsFlesh && p.health.capacities.GetLevel(PawnCapacityDefOf.Breathing) <= 0.5f)
+            if (p.RaceProps.IsFlesh && p.health.capacities.GetLevel(PawnCapacityDefOf.Breathing) <= ThingsThatGoWrong.CrashInjuryBreatheThresh)
             {
                 return false;
             }
