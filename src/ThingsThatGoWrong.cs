@@ -212,13 +212,12 @@ namespace SometimesRaidsGoWrong
             int randomCount = Rand.RangeInclusive(1, count);
             for (int i = 1; i <= randomCount; i++)
             {
-                FireUtility.TryAttachFire(list.RandomElement<Pawn>(), 1f);
+                FireUtility.TryAttachFire(list.RandomElement(), 1f);
             }
             foreach (Pawn current in list)
             {
                 ThingsThatGoWrong.DamageButDontDown(current);
             }
-            List<Pawn> mechsChasing = new List<Pawn>();
             // The mech group is sized from the raid's own points and walks in from the map edge.
             IncidentParms incidentParms = new IncidentParms
             {
@@ -233,10 +232,10 @@ namespace SometimesRaidsGoWrong
             {
                 Log.Message("Sometimes Raids Go Wrong: Debug output: makerParms: " + defaultPawnGroupMakerParms.ToString());
             }
-            mechsChasing = Enumerable.ToList(PawnGroupMakerUtility.GeneratePawns(defaultPawnGroupMakerParms, true));
+            List<Pawn> mechsChasing = PawnGroupMakerUtility.GeneratePawns(defaultPawnGroupMakerParms, true).ToList();
             if (SRGW_Loader.settings.debugMode)
             {
-                Log.Message("Sometimes Raids Go Wrong: Debug output: mechsChasing count: " + Enumerable.Count(mechsChasing));
+                Log.Message("Sometimes Raids Go Wrong: Debug output: mechsChasing count: " + mechsChasing.Count);
             }
             foreach (Pawn mech in mechsChasing)
             {
@@ -248,7 +247,7 @@ namespace SometimesRaidsGoWrong
             }
             // The spawn cell lies within 15 cells of a random raider and must be close to the map
             // edge. The mechs therefore arrive near the raiders, as if chasing them.
-            incidentParms.spawnCenter= CellFinder.RandomClosewalkCellNear(list.RandomElement<Pawn>().Position, targetMap, 15, (IntVec3 x) => x.CloseToEdge(targetMap, 1));
+            incidentParms.spawnCenter= CellFinder.RandomClosewalkCellNear(list.RandomElement().Position, targetMap, 15, (IntVec3 x) => x.CloseToEdge(targetMap, 1));
             if (SRGW_Loader.settings.debugMode)
             {
                 Log.Message("Sometimes Raids Go Wrong: Debug output: finding mech spawn point");
@@ -333,7 +332,7 @@ namespace SometimesRaidsGoWrong
             List<CellRect> blockedCellRects = new List<CellRect>();
             List<IntVec3> centers = new List<IntVec3>();
             CellRect blockingRect = CellRect.Empty;
-            Pawn p = list.RandomElement<Pawn>();
+            Pawn p = list.RandomElement();
             TargetInfo target = new TargetInfo(p);
             if (target.Cell.IsValid && ThingsThatGoWrong.CanBeSkyFallTarget(target, blockedCellRects, out blockingRect))
             {
@@ -386,7 +385,7 @@ namespace SometimesRaidsGoWrong
             // A predator qualifies only if its combat power is below the raid points and the
             // points are less than 50 times its power. For 1000 points, power must lie between 20
             // and 1000.
-            PawnKindDef pawnKind = map.Biome.AllWildAnimals.Where((PawnKindDef mh) => mh.RaceProps.predator && parms.points / mh.combatPower < 50f && mh.combatPower < parms.points).RandomElement<PawnKindDef>();
+            PawnKindDef pawnKind = map.Biome.AllWildAnimals.Where((PawnKindDef mh) => mh.RaceProps.predator && parms.points / mh.combatPower < 50f && mh.combatPower < parms.points).RandomElement();
             if (pawnKind == null)
             {
                 pawnKind = PawnKindDef.Named(DefaultManHunterDef);
@@ -400,17 +399,16 @@ namespace SometimesRaidsGoWrong
                 Pawn manhunter = PawnGenerator.GeneratePawn(pawnKind, null);
                 manhunters.Add(manhunter);
             }
-            IntVec3 c = (list).RandomElement<Pawn>().Position;
+            IntVec3 c = list.RandomElement().Position;
             foreach (Pawn manhunter in manhunters)
             {
-                Pawn singleManhunter = manhunter;
                 // Each animal gets its own random spread of 3 to 6 cells, so the pack lands around
                 // the raider rather than stacked on one cell.
                 int numOffsetSpace = Rand.RangeInclusive(NearbyCellDistMin, NearbyCellDistMax);
                 IntVec3 invalid = CellFinder.RandomClosewalkCellNear(c, map, numOffsetSpace);
-                GenSpawn.Spawn(singleManhunter, invalid, map, WipeMode.Vanish);
-                singleManhunter.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.ManhunterPermanent, null, false, false, null, false);
-                singleManhunter.mindState.exitMapAfterTick = Find.TickManager.TicksGame + Rand.Range(ManHunterGiveUpMinTime, ManHunterGiveUpMaxTime);
+                GenSpawn.Spawn(manhunter, invalid, map, WipeMode.Vanish);
+                manhunter.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.ManhunterPermanent, null, false, false, null, false);
+                manhunter.mindState.exitMapAfterTick = Find.TickManager.TicksGame + Rand.Range(ManHunterGiveUpMinTime, ManHunterGiveUpMaxTime);
             }
         }
 
@@ -550,12 +548,9 @@ namespace SometimesRaidsGoWrong
                         }
                         int damageAmount = Rand.RangeInclusive(Mathf.RoundToInt(partHealth * 0.25f), Mathf.RoundToInt(partHealth * 0.5f));
                         HediffDef hediffDefFromDamage = HealthUtility.GetHediffDefFromDamage(damageDef, p, hitPart);
-                        if (!p.health.WouldDieAfterAddingHediff(hediffDefFromDamage, hitPart, (float)damageAmount))
+                        if (!p.health.WouldDieAfterAddingHediff(hediffDefFromDamage, hitPart, damageAmount))
                         {
-                            DamageDef appliedDamageDef = damageDef;
-                            int amount = damageAmount;
-                            BodyPartRecord appliedPart = hitPart;
-                            DamageInfo damageInfo = new DamageInfo(appliedDamageDef, (float)amount, -1f, 0f, null, appliedPart, null, DamageInfo.SourceCategory.ThingOrUnknown, null);
+                            DamageInfo damageInfo = new DamageInfo(damageDef, damageAmount, -1f, 0f, null, hitPart, null, DamageInfo.SourceCategory.ThingOrUnknown, null);
                             // Propagation is off so the damage stays on the chosen part and cannot
                             // spread into parts the death check never looked at.
                             damageInfo.SetAllowDamagePropagation(false);
