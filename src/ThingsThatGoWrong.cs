@@ -405,8 +405,8 @@ namespace SometimesRaidsGoWrong
                 // Each animal gets its own random spread of 3 to 6 cells, so the pack lands around
                 // the raider rather than stacked on one cell.
                 int numOffsetSpace = Rand.RangeInclusive(NearbyCellDistMin, NearbyCellDistMax);
-                IntVec3 invalid = CellFinder.RandomClosewalkCellNear(c, map, numOffsetSpace);
-                GenSpawn.Spawn(manhunter, invalid, map, WipeMode.Vanish);
+                IntVec3 spawnCell = CellFinder.RandomClosewalkCellNear(c, map, numOffsetSpace);
+                GenSpawn.Spawn(manhunter, spawnCell, map, WipeMode.Vanish);
                 manhunter.mindState.mentalStateHandler.TryStartMentalState(MentalStateDefOf.ManhunterPermanent, null, false, false, null, false);
                 manhunter.mindState.exitMapAfterTick = Find.TickManager.TicksGame + Rand.Range(ManHunterGiveUpMinTime, ManHunterGiveUpMaxTime);
             }

@@ -24,7 +24,7 @@ namespace SometimesRaidsGoWrong
             }
 
             // Cure Old Age Impairments
-            List<Hediff> list = new List<Hediff>();
+            List<Hediff> oldAgeHediffs = new List<Hediff>();
             // Matches are collected first and removed after the loop, because removing hediffs
             // while enumerating the same list would break the enumeration.
             foreach (Hediff current in usedBy.health.hediffSet.hediffs)
@@ -62,15 +62,15 @@ namespace SometimesRaidsGoWrong
                             {
                                 Messages.Message("Debug: We found a treatable old age hediff named" + hediffGivers[j].hediff.defName + " on " + usedBy.Name, MessageTypeDefOf.SilentInput, true);
                             }
-                            list.Add(current);
+                            oldAgeHediffs.Add(current);
                         }
                     }
                 }
             }
-            foreach (Hediff current2 in list)
+            foreach (Hediff oldAgeHediff in oldAgeHediffs)
             {
-                usedBy.health.RemoveHediff(current2);
-                Messages.Message("MessageBodyPartCuredByItem".Translate(current2.LabelCap), usedBy, MessageTypeDefOf.PositiveEvent, true);
+                usedBy.health.RemoveHediff(oldAgeHediff);
+                Messages.Message("MessageBodyPartCuredByItem".Translate(oldAgeHediff.LabelCap), usedBy, MessageTypeDefOf.PositiveEvent, true);
             }
 
             // Adjust Age
